@@ -1,5 +1,4 @@
 using System.Windows;
-using ComtradeViewer.Interfaces;
 
 namespace ComtradeViewer;
 /// <summary>
@@ -29,5 +28,6 @@ public partial class MainWindow : Window, IMainWindow
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
         ((MainViewModel)DataContext).Init(this);
+        ((MainViewModel)DataContext).CmdWndLoaded.Execute(null);
     }
 }
