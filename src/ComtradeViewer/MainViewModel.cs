@@ -155,8 +155,8 @@ namespace ComtradeViewer
                     // and the top gets 10% headroom, e.g. min -5, max 10 give -5..11.
                     yAxis.AbsoluteMinimum = ac.MinValue < 0 ? ac.MinValue : 0;
                     yAxis.Minimum = ac.MinValue < 0 ? ac.MinValue : 0;
-                    yAxis.AbsoluteMaximum = ac.MaxValue * 1.1;
-                    // Both limits negative, e.g. min -1, max -5: the top would be -5.5 under -1,
+                    yAxis.AbsoluteMaximum = ac.MaxValue + Math.Abs(ac.MaxValue) * 0.1;
+                    // Both limits negative, e.g. min -1, max -5: the top would be -4.5 under -1,
                     // so the limits become -5..-1.
                     if (yAxis.AbsoluteMaximum < yAxis.AbsoluteMinimum) {
                         if (yAxis.AbsoluteMinimum  < 0) {
@@ -220,9 +220,10 @@ namespace ComtradeViewer
                     // 0.003 s.
                     xVal += sampleTime;
                 }
-                parser.CloseFiles();
             } catch (Exception ex) {
                 return ex;
+            } finally {
+                parser.CloseFiles();
             }
             return null;
         }
@@ -275,7 +276,7 @@ namespace ComtradeViewer
                 return;
             }
             Exception exc = null;
-            var extntn = Path.GetExtension(dlg.FileName);
+            var extntn = Path.GetExtension(dlg.FileName).ToLowerInvariant();
             if (extntn == ".cff") {
                 exc = LoadFile(dlg.FileName, dlg.FileName);
             } else {
@@ -291,8 +292,9 @@ namespace ComtradeViewer
                 exc = LoadFile(extntn == ".dat" ? dlg.FileName : pckNmbr, extntn == ".cfg" ? dlg.FileName : pckNmbr);
             }
             if (exc != null) {
-                // Removes any charts built before the failure.
+                // Removes any charts built and parameters listed before the failure.
                 _Models.Clear();
+                Params.Clear();
                 var txt = $"Ошибка загрузки файла:\n{dlg.FileName}\n\n{exc.Message}";
                 MessageBox.Show(_iMainWindow.Window, txt, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
             }
@@ -314,11 +316,12 @@ namespace ComtradeViewer
             var parser = new Parser() { FileName = a_fileDat };
             try {
                 parser.OpenFiles();
-                // The schema is attached after the data file is opened; an error in either returns
-                // no parser.
+                // The schema is attached after the data file is opened; an error in either closes
+                // the data file and returns no parser.
                 parser.Schema = new Schema(a_fileCfg, true);
                 return (parser, null);
             } catch (Exception ex) {
+                parser.CloseFiles();
                 return (null, ex);
             }
         }

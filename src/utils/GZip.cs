@@ -39,8 +39,8 @@ public static class GZip
     {
         MemoryStream msDest = new MemoryStream();
 
-        // Any failure, such as input that is not gzip or a null Buff, is swallowed. The caller
-        // gets whatever was decompressed before it, possibly an empty array.
+        // Any failure, such as input that is not gzip or a null Buff, is passed on to the caller
+        // rather than an empty or partial array.
         try
         {
             var msSrc = new MemoryStream(Buff);
@@ -69,7 +69,7 @@ public static class GZip
         }
         catch (Exception)
         {
-            return msDest.ToArray();
+            throw;
         }
     }
 }

@@ -52,8 +52,8 @@ public class AssemblyPackerTests
     }
 
     [Fact]
-    public void DecompressOfBytesThatAreNotGzipGivesAnEmptyArray()
+    public void DecompressOfBytesThatAreNotGzipThrows()
     {
-        Assert.Empty(GZip.Decompress(Encoding.ASCII.GetBytes("not gzip at all")));
+        Assert.Throws<InvalidDataException>(() => GZip.Decompress(Encoding.ASCII.GetBytes("not gzip at all")));
     }
 }
