@@ -5,12 +5,9 @@ using System.Windows.Input;
 using Gemstone.COMTRADE;
 using Gemstone.IO.StreamExtensions;
 using OxyPlot;
-using Param = ComtradeViewer.MainViewModel.Param;
-using Model = ComtradeViewer.MainViewModel.Model;
 using OxyPlot.Series;
 using OxyPlot.Axes;
 using System.Windows.Media;
-using LegendItem = ComtradeViewer.MainViewModel.LegendItem;
 using Ude;
 using Ude.Core;
 using System.Collections.Generic;
@@ -195,7 +192,7 @@ namespace ComtradeViewer
                     yAxis.AxislineThickness = 0.5;
                     series1.StrokeThickness = 3;
                 }
-                var plotController = new OxyPlot.PlotController();
+                var plotController = new PlotController();
                 // One controller per chart so each chart handles its own input.
                 _Models.Add(new Model() { PlotModel = plotModel, PlotController = plotController });
             }
@@ -263,7 +260,7 @@ namespace ComtradeViewer
             }
             // Charts loaded before the window finished loading are redrawn with their data
             // updated.
-            foreach (ComtradeViewer.MainViewModel.Model chrt in _Models) {
+            foreach (Model chrt in _Models) {
                 chrt.PlotModel.InvalidatePlot(true);
             }
         }
@@ -300,7 +297,7 @@ namespace ComtradeViewer
             }
         }
 
-        private void CmdCloseApp_Executed() => System.Windows.Application.Current.MainWindow.Close();
+        private void CmdCloseApp_Executed() => Application.Current.MainWindow.Close();
 
         private void CmdShowAboutDlg_Executed()
         {
