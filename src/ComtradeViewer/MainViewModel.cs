@@ -90,13 +90,13 @@ namespace ComtradeViewer
             var sr = schema.SampleRates?[0].Rate;
             // Without a sample rate, a step of 0.020 s is used and the rate cell stays blank.
             var sampleTime = sr.HasValue ? 1.0 / sr.Value : 0.020;
-            var smplRtCff = sr.HasValue ? $"{sr.Value}" : string.Empty;
+            var smplRtStr = sr.HasValue ? $"{sr.Value}" : string.Empty;
             // Загрузка данных о файле
             Params.Clear();
             Params.Add(new Param() { Name = "Имя устройства", Val = schema.DeviceID });
             Params.Add(new Param() { Name = "Имя станции", Val = schema.StationName });
             Params.Add(new Param() { Name = "Частота сети", Val = schema.NominalFrequency.ToString() });
-            Params.Add(new Param() { Name = $"Частота дискретизации, Гц", Val = smplRtCff });
+            Params.Add(new Param() { Name = $"Частота дискретизации, Гц", Val = smplRtStr });
             Params.Add(new Param() { Name = "Время события", Val = schema.TriggerTime.ToString() });
             Params.Add(new Param() { Name = "Время начала записи", Val = schema.StartTime.ToString() });
             Params.Add(new Param() { Name = "Количество аналоговых каналов", Val = schema.TotalAnalogChannels.ToString() });
@@ -230,10 +230,10 @@ namespace ComtradeViewer
             // Picks the word form by the number: 1 and 21 take the first form, 2 to 4 and 22 take
             // the second, 0, 5 to 20 and 25 take the third.
             string getDaysText(int number, string nominativ, string genetiv, string plural) {
-                int[] casesTxt = new int[] { 2, 0, 1, 1, 1, 2 };
-                string[] foms = new string[] { nominativ, genetiv, plural };
-                return foms[number % 100 > 4 &&
-                           number % 100 < 20 ? 2 : casesTxt[number % 10 < 5 ? number % 10 : 5]];
+                int[] cases = new int[] { 2, 0, 1, 1, 1, 2 };
+                string[] forms = new string[] { nominativ, genetiv, plural };
+                return forms[number % 100 > 4 &&
+                           number % 100 < 20 ? 2 : cases[number % 10 < 5 ? number % 10 : 5]];
             }
             // A licence that cannot be read ends the application before anything else is shown.
             var (lcnsParams, err) = App.ReadLicense();
@@ -279,14 +279,14 @@ namespace ComtradeViewer
             } else {
                 // A .cfg is paired with the .dat of the same name and the other way round; both
                 // must exist before loading.
-                string pckExp = extntn == ".cfg" ? ".dat" : ".cfg";
-                var pckNmbr = Path.ChangeExtension(dlg.FileName, pckExp);
-                if (File.Exists(pckNmbr) == false) {
-                    string txt = $"Отсутствует файл:\n{pckNmbr}";
+                string pairExt = extntn == ".cfg" ? ".dat" : ".cfg";
+                var pairFile = Path.ChangeExtension(dlg.FileName, pairExt);
+                if (File.Exists(pairFile) == false) {
+                    string txt = $"Отсутствует файл:\n{pairFile}";
                     MessageBox.Show(_iMainWindow.Window, txt, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
-                exc = LoadFile(extntn == ".dat" ? dlg.FileName : pckNmbr, extntn == ".cfg" ? dlg.FileName : pckNmbr);
+                exc = LoadFile(extntn == ".dat" ? dlg.FileName : pairFile, extntn == ".cfg" ? dlg.FileName : pairFile);
             }
             if (exc != null) {
                 // Removes any charts built and parameters listed before the failure.
