@@ -41,35 +41,28 @@ public static class GZip
 
         // Any failure, such as input that is not gzip or a null Buff, is passed on to the caller
         // rather than an empty or partial array.
-        try
-        {
-            var msSrc = new MemoryStream(Buff);
-            GZipStream gzDecompressingStream = new GZipStream(msSrc, CompressionMode.Decompress);
-            var binReader = new BinaryReader(gzDecompressingStream);
-            var binWriter = new BinaryWriter(msDest);
+        var msSrc = new MemoryStream(Buff);
+        GZipStream gzDecompressingStream = new GZipStream(msSrc, CompressionMode.Decompress);
+        var binReader = new BinaryReader(gzDecompressingStream);
+        var binWriter = new BinaryWriter(msDest);
 
-            while (true)
-            {
-                // Reads chunks of up to 1,000,000 bytes; an empty read marks the end of the
-                // decompressed data.
-                byte[] buff = binReader.ReadBytes(1000000);
-                if (buff == null || buff.Length == 0) break;
-                binWriter.Write(buff);
-            }
-
-            binWriter.Flush();
-            msDest.Flush();
-            gzDecompressingStream.Close();
-            msSrc.Close();
-            msDest.Close();
-            gzDecompressingStream.Dispose();
-            msSrc.Dispose();
-            GC.Collect();
-            return msDest.ToArray();
-        }
-        catch (Exception)
+        while (true)
         {
-            throw;
+            // Reads chunks of up to 1,000,000 bytes; an empty read marks the end of the
+            // decompressed data.
+            byte[] buff = binReader.ReadBytes(1000000);
+            if (buff == null || buff.Length == 0) break;
+            binWriter.Write(buff);
         }
+
+        binWriter.Flush();
+        msDest.Flush();
+        gzDecompressingStream.Close();
+        msSrc.Close();
+        msDest.Close();
+        gzDecompressingStream.Dispose();
+        msSrc.Dispose();
+        GC.Collect();
+        return msDest.ToArray();
     }
 }
