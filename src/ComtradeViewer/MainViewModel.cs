@@ -268,8 +268,7 @@ namespace ComtradeViewer
         {
             OpenFileDialog dlg = new OpenFileDialog() { DefaultExt = ".cff" };
             dlg.Filter = "COMTRADE документы (.cff,cfg,dat|*.cff;*.cfg;*.dat";
-            var fileChoose = dlg.ShowDialog();
-            if (fileChoose != true) {
+            if (dlg.ShowDialog() != true) {
                 return;
             }
             Exception exc = null;
