@@ -111,7 +111,7 @@ namespace ComtradeViewer
             int chlnCnt = parser.Schema.AnalogChannels.Length + parser.Schema.DigitalChannels.Length;
             // Total time span, e.g. 1000 Hz and 5000 samples give 5 s; it bounds the X axis.
             double chartWidth = sampleTime * schema.TotalSamples;
-            List<int> valPerSec = new List<int>(parser.Schema.AnalogChannels.Length);
+            List<int> wholeValCnt = new List<int>(parser.Schema.AnalogChannels.Length);
             for (var chlnIndx = 0; chlnIndx < chlnCnt; chlnIndx++) {
                 PlotModel plotModel = new PlotModel();
                 LineSeries series1 = new LineSeries();
@@ -178,7 +178,7 @@ namespace ComtradeViewer
                     if (yAxis.MinorStep == 0) {
                         yAxis.MinorStep = Double.NaN;
                     }
-                    valPerSec.Add(0);
+                    wholeValCnt.Add(0);
                 } else {
                     // Digital channels are plotted as 0/1 on a fixed axis with a thick line.
                     DigitalChannel dc = parser.Schema.DigitalChannels[chlnIndx - parser.Schema.AnalogChannels.Length];
@@ -209,7 +209,7 @@ namespace ComtradeViewer
                         if (chlnIndx < schema.AnalogChannels.Length) {
                             // Counts analog samples whose fractional part is below 0.0001.
                             if (dblVal - Math.Floor(dblVal) < 0.0001) {
-                                valPerSec[chlnIndx]++;
+                                wholeValCnt[chlnIndx]++;
                             }
                         }
                     }
